@@ -8,7 +8,6 @@ using System.Text;
 using NsqSharp;
 using Newtonsoft.Json;
 using NLog;
-using Model = IncidentReporter.DuplicateIncidentDetector.Models;
 using IncidentReporter.DuplicateIncidentDetector.Models;
 
 namespace IncidentReporter.DuplicateIncidentDetector.DAL.Events
@@ -40,11 +39,7 @@ namespace IncidentReporter.DuplicateIncidentDetector.DAL.Events
 
                 try
                 {
-                    var @event = JsonConvert.DeserializeObject<Model.Event>(body);
-
-                    objEvent = new Event();
-                    objEvent.EventName = @event.EventName;
-                    objEvent.EventArgs = @event.EventArgs;
+                    objEvent = JsonConvert.DeserializeObject<Event>(body);
 
                     // A missing IncidentID gives 0 through Get<long>. Json.NET stores whole
                     // numbers as long, which the unboxing needs.
